@@ -1,0 +1,7 @@
+namespace BlocksPatternCore.Constants
+{
+    internal class ColorForBlocks
+    {
+        public const int Stone = 41;
+    }
+}
