@@ -31,7 +31,7 @@ namespace BlocksPattern
         private readonly FirebaseConfigService _firebaseConfig;
         private readonly IAuthorizationManager _authorizationManager;
 
-        [InternetConnectionCheckAttribute(checkInternet: true)]
+        [InternetConnectionCheckAttribute(requireInternetConnection: true)]
         public Commands()
         {
             LoadLibrary("RestSharp.dll");
@@ -1439,11 +1439,11 @@ namespace BlocksPattern
                 System.Windows.Forms.MessageBoxButtons.OK,
                 System.Windows.Forms.MessageBoxIcon.Information);
 
-            // MAIN ACTIVATION PAGE
-            System.Diagnostics.Process.Start(
-                new System.Diagnostics.ProcessStartInfo(
-                    "https://solderix-tools.example/activate")
-                { UseShellExecute = true });
+            // MAIN ACTIVATION PAGE (Mono's shell execute never reaches xdg-open for a page, so it is handed over directly)
+            string activationPage = "https://solderix-tools.example/activate";
+            System.Diagnostics.Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                ? new System.Diagnostics.ProcessStartInfo("xdg-open", activationPage)
+                : new System.Diagnostics.ProcessStartInfo(activationPage) { UseShellExecute = true });
         }
     }
 }

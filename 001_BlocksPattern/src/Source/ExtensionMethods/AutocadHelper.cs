@@ -6,10 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices.Filters;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using BlocksPattern.Commands;
 using BlocksPattern.Geometry;
-using BlocksPattern.TreeStructure;
-using BlocksPattern.Utils.LineProperties;
 using Linq = System.Linq;
 using System;
 using System.Collections.Generic;
@@ -112,6 +109,11 @@ namespace BlocksPattern.ExtensionMethods
         internal static string GetName(this BlockReference block)
         {
             return (block.DynamicBlockTableRecord.GetEntity<BlockTableRecord>()).Name;
+        }
+
+        internal static T GetEntity<T>(this ObjectId id) where T : DBObject
+        {
+            return id.GetObject(OpenMode.ForRead) as T;
         }
 
         internal static string GetAttributeValue(this BlockReference block, string attributeTag)
