@@ -19,7 +19,7 @@ namespace BlocksPattern.Example
         private static void Main()
         {
             Database db = Application.DocumentManager.MdiActiveDocument.Database;
-            LayOutSampleDrawing(db);
+            SampleDrawing.LayOut(db);
             ListDrawing(db);
 
             Commands commands = null;
@@ -41,37 +41,6 @@ namespace BlocksPattern.Example
                     ListDrawing(db);
                 }
                 Console.Write("\nCommand: ");
-            }
-        }
-
-        /// <summary>A marble slab image about 120 x 80 at the origin; on it a stone outline with one rounded corner and a circular cut-out; and one line.</summary>
-        private static void LayOutSampleDrawing(Database db)
-        {
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                var modelSpace = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
-
-                var slab = new RasterImage
-                {
-                    Orientation = new CoordinateSystem3d(Point3d.Origin, new Vector3d(120, 0, 0), new Vector3d(0, 80, 0)),
-                    ImageSize = new Vector2d(1200, 800)
-                };
-                var outline = new Polyline();
-                outline.AddVertexAt(0, new Point2d(20, 20), 0, 0, 0);
-                outline.AddVertexAt(1, new Point2d(70, 20), 0, 0, 0);
-                outline.AddVertexAt(2, new Point2d(70, 45), Math.Tan(Math.PI / 8), 0, 0); // a quarter circle, radius 5
-                outline.AddVertexAt(3, new Point2d(65, 50), 0, 0, 0);
-                outline.AddVertexAt(4, new Point2d(20, 50), 0, 0, 0);
-                outline.Closed = true;
-                var cutOut = new Circle(new Point3d(35, 35, 0), Vector3d.ZAxis, 5);
-                var line = new Line(new Point3d(80, 60, 0), new Point3d(110, 60, 0));
-
-                foreach (Entity entity in new Entity[] { slab, outline, cutOut, line })
-                {
-                    modelSpace.AppendEntity(entity);
-                    tr.AddNewlyCreatedDBObject(entity, true);
-                }
-                tr.Commit();
             }
         }
 
