@@ -333,7 +333,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class AttributeCollection : IEnumerable
     {
+        private readonly Entity _owner;
         private readonly List<ObjectId> _ids = new List<ObjectId>();
+
+        internal AttributeCollection(Entity owner) { _owner = owner; }
+
+        /// <summary>Adds the attribute to the reference, in the reference's database.</summary>
+        public ObjectId AppendAttribute(AttributeReference attribute)
+        {
+            if (_owner.Database == null) throw new Runtime.Exception("eNotInDatabase");
+            _owner.Database.Add(attribute);
+            attribute.OwnerId = _owner.ObjectId;
+            _ids.Add(attribute.ObjectId);
+            return attribute.ObjectId;
+        }
+
         public IEnumerator GetEnumerator() => _ids.GetEnumerator();
     }
 

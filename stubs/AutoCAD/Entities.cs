@@ -1,5 +1,5 @@
 // Stand-in for AutoCAD's .NET API (Autodesk.AutoCAD.DatabaseServices): entities with real geometry, extents and transforms.
-// No display. Work that a later task needs (regions, offsets, intersections) throws NotSupportedException until then.
+// No display. Regions, offsets, intersections and closest points are handed to NetTopologySuite, arcs taken as fine polylines.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,8 +57,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void RecordGraphicsModified(bool setModified) { }
 
-        public void IntersectWith(Entity entity, Intersect intersectType, Point3dCollection points, IntPtr thisGraphicSystemMarker, IntPtr otherGraphicSystemMarker) =>
-            throw new NotSupportedException("IntersectWith is not in the stand-in yet.");
+        /// <summary>The points where the two curves meet (only on both of them: the modes that extend are not in the stand-in).</summary>
+        public void IntersectWith(Entity entity, Intersect intersectType, Point3dCollection points, IntPtr thisGraphicSystemMarker, IntPtr otherGraphicSystemMarker)
+        {
+            if (intersectType != Intersect.OnBothOperands) throw new NotSupportedException("Only Intersect.OnBothOperands is in the stand-in.");
+            foreach (Point3d p in Geo.Intersections((Curve)this, (Curve)entity)) points.Add(p);
+        }
 
         internal static double Scale(Matrix3d m) => (m * Vector3d.XAxis).Length;
         internal static double Turn(Matrix3d m) { Vector3d x = m * Vector3d.XAxis; return Math.Atan2(x.Y, x.X); }
@@ -69,13 +73,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public virtual Point3d StartPoint
         {
             get => GetPointAtParameter(StartParam);
-            set => throw new NotSupportedException("Setting StartPoint is not in the stand-in yet.");
+            set => throw new Runtime.Exception("eNotApplicable");
         }
 
         public virtual Point3d EndPoint
         {
             get => GetPointAtParameter(EndParam);
-            set => throw new NotSupportedException("Setting EndPoint is not in the stand-in yet.");
+            set => throw new Runtime.Exception("eNotApplicable");
         }
 
         public virtual double StartParam => 0;
@@ -85,17 +89,34 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Vector3d Normal => Vector3d.ZAxis;
 
         public abstract Point3d GetPointAtParameter(double value);
-        public virtual double GetParameterAtPoint(Point3d point) => throw new NotSupportedException("GetParameterAtPoint is not in the stand-in yet.");
-        public virtual double GetDistanceAtParameter(double value) => throw new NotSupportedException("GetDistanceAtParameter is not in the stand-in yet.");
-        public virtual double GetParameterAtDistance(double dist) => throw new NotSupportedException("GetParameterAtDistance is not in the stand-in yet.");
-        public virtual Vector3d GetFirstDerivative(double value) => throw new NotSupportedException("GetFirstDerivative is not in the stand-in yet.");
+        public abstract double GetParameterAtPoint(Point3d point);
+        public abstract double GetDistanceAtParameter(double value);
+        public abstract double GetParameterAtDistance(double dist);
+        public abstract Vector3d GetFirstDerivative(double value);
         public Vector3d GetFirstDerivative(Point3d point) => GetFirstDerivative(GetParameterAtPoint(point));
-        public Point3d GetClosestPointTo(Point3d givenPoint, bool extend) => throw new NotSupportedException("GetClosestPointTo is not in the stand-in yet.");
-        public DBObjectCollection GetOffsetCurves(double offsetDist) => throw new NotSupportedException("GetOffsetCurves is not in the stand-in yet.");
-        public DBObjectCollection GetOffsetCurvesGivenPlaneNormal(Vector3d normal, double offsetDist) => throw new NotSupportedException("GetOffsetCurvesGivenPlaneNormal is not in the stand-in yet.");
-        public void ReverseCurve() => throw new NotSupportedException("ReverseCurve is not in the stand-in yet.");
-        public void Extend(double newParameter) => throw new NotSupportedException("Extend is not in the stand-in yet.");
-        public Curve3d GetGeCurve() => throw new NotSupportedException("GetGeCurve is not in the stand-in yet.");
+
+        /// <summary>The curve as a fine polyline, from its start to its end.</summary>
+        internal abstract IEnumerable<Point3d> Points();
+
+        public Point3d GetClosestPointTo(Point3d givenPoint, bool extend)
+        {
+            if (extend) throw new NotSupportedException("Only the closest point on the curve itself is in the stand-in.");
+            return GetGeCurve().ClosestPointTo(givenPoint);
+        }
+
+        public DBObjectCollection GetOffsetCurves(double offsetDist) => new DBObjectCollection { Offset(offsetDist) };
+
+        public DBObjectCollection GetOffsetCurvesGivenPlaneNormal(Vector3d normal, double offsetDist) => GetOffsetCurves(offsetDist);
+
+        /// <summary>The curve offset by the distance, to its right when positive.</summary>
+        internal virtual Curve Offset(double distance) => throw new Runtime.Exception("eNotApplicable");
+
+        public virtual void ReverseCurve() => throw new Runtime.Exception("eNotApplicable");
+
+        public virtual void Extend(double newParameter) => throw new Runtime.Exception("eNotApplicable");
+
+        public Curve3d GetGeCurve() => new Curve3d(this);
+
         public Plane GetPlane() => new Plane(StartPoint, Normal);
     }
 
@@ -110,8 +131,28 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Vector3d Delta => _end - _start;
         public override double EndParam => Delta.Length;
         public override Point3d GetPointAtParameter(double value) => _start + Delta.GetNormal() * value;
+        public override double GetParameterAtPoint(Point3d point) => (point - _start).DotProduct(Delta.GetNormal());
+        public override double GetDistanceAtParameter(double value) => value;
+        public override double GetParameterAtDistance(double dist) => dist;
+        public override Vector3d GetFirstDerivative(double value) => Delta.GetNormal();
+        internal override IEnumerable<Point3d> Points() => new[] { _start, _end };
         internal override Extents3d? Extents => Extents3d.Of(new[] { _start, _end });
         internal override void Transform(Matrix3d m) { _start = m * _start; _end = m * _end; }
+
+        internal override Curve Offset(double distance)
+        {
+            Vector3d right = Delta.GetNormal().CrossProduct(Vector3d.ZAxis) * distance;
+            return new Line(_start + right, _end + right);
+        }
+
+        public override void ReverseCurve() { Point3d start = _start; _start = _end; _end = start; }
+
+        public override void Extend(double newParameter)
+        {
+            Point3d to = GetPointAtParameter(newParameter);
+            if (newParameter < 0) _start = to;
+            else if (newParameter > EndParam) _end = to;
+        }
     }
 
     public class Circle : Curve
@@ -125,8 +166,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override double Area => Math.PI * Radius * Radius;
         public override double EndParam => 2 * Math.PI;
         public override Point3d GetPointAtParameter(double value) => Center + new Vector3d(Math.Cos(value), Math.Sin(value), 0) * Radius;
+        public override double GetParameterAtPoint(Point3d point) => Arc.AngleFrom(0, Center, point);
+        public override double GetDistanceAtParameter(double value) => value * Radius;
+        public override double GetParameterAtDistance(double dist) => dist / Radius;
+        public override Vector3d GetFirstDerivative(double value) => new Vector3d(-Math.Sin(value), Math.Cos(value), 0) * Radius;
+        internal override IEnumerable<Point3d> Points() => Geo.Fine(Center, Radius, 0, 2 * Math.PI);
         internal override Extents3d? Extents => Extents3d.Of(new[] { Center - new Vector3d(Radius, Radius, 0), Center + new Vector3d(Radius, Radius, 0) });
         internal override void Transform(Matrix3d m) { Center = m * Center; Radius *= Scale(m); }
+        internal override Curve Offset(double distance) => new Circle(Center, Vector3d.ZAxis, Arc.OffsetRadius(Radius, distance));
     }
 
     public class Arc : Curve
@@ -144,6 +191,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override double StartParam => StartAngle;
         public override double EndParam => EndAngle > StartAngle ? EndAngle : EndAngle + 2 * Math.PI;
         public override Point3d GetPointAtParameter(double value) => Center + new Vector3d(Math.Cos(value), Math.Sin(value), 0) * Radius;
+        public override double GetParameterAtPoint(Point3d point) => AngleFrom(StartParam, Center, point);
+        public override double GetDistanceAtParameter(double value) => (value - StartParam) * Radius;
+        public override double GetParameterAtDistance(double dist) => StartParam + dist / Radius;
+        public override Vector3d GetFirstDerivative(double value) => new Vector3d(-Math.Sin(value), Math.Cos(value), 0) * Radius;
+        internal override IEnumerable<Point3d> Points() => Geo.Fine(Center, Radius, StartParam, EndParam - StartParam);
+        internal override Curve Offset(double distance) => new Arc(Center, OffsetRadius(Radius, distance), StartAngle, EndAngle);
+
+        public override void Extend(double newParameter)
+        {
+            if (newParameter < StartParam) StartAngle = newParameter;
+            else if (newParameter > EndParam) EndAngle = newParameter;
+        }
+
+        /// <summary>The angle of the point about the centre, in [from, from + 2pi).</summary>
+        internal static double AngleFrom(double from, Point3d center, Point3d point)
+        {
+            double angle = Math.Atan2(point.Y - center.Y, point.X - center.X);
+            while (angle < from) angle += 2 * Math.PI;
+            while (angle >= from + 2 * Math.PI) angle -= 2 * Math.PI;
+            return angle;
+        }
+
+        /// <summary>Counter-clockwise, the right side is outwards.</summary>
+        internal static double OffsetRadius(double radius, double distance) =>
+            radius + distance > 0 ? radius + distance : throw new Runtime.Exception("eInvalidInput: the offset leaves no curve.");
 
         internal override Extents3d? Extents => Extents3d.Of(ArcPoints(Center, Radius, StartParam, EndParam - StartParam));
 
@@ -184,6 +256,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override double StartParam => StartAngle;
         public override double EndParam => EndAngle > StartAngle ? EndAngle : EndAngle + 2 * Math.PI;
         public override Point3d GetPointAtParameter(double value) => Center + MajorAxis * Math.Cos(value) + MinorAxis * Math.Sin(value);
+        public override double GetParameterAtPoint(Point3d point) => throw new NotSupportedException("Ellipse parameters are not in the stand-in.");
+        public override double GetDistanceAtParameter(double value) => throw new NotSupportedException("Ellipse lengths are not in the stand-in.");
+        public override double GetParameterAtDistance(double dist) => throw new NotSupportedException("Ellipse lengths are not in the stand-in.");
+        public override Vector3d GetFirstDerivative(double value) => MajorAxis * -Math.Sin(value) + MinorAxis * Math.Cos(value);
+
+        internal override IEnumerable<Point3d> Points()
+        {
+            int n = Geo.Steps(EndParam - StartParam);
+            return Enumerable.Range(0, n + 1).Select(i => GetPointAtParameter(StartParam + (EndParam - StartParam) * i / n));
+        }
 
         internal override Extents3d? Extents
         {
@@ -267,7 +349,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         private Point3d PointOnSegment(int index, double fraction)
         {
-            if (index >= Segments) return GetPoint3dAt(_vertices.Count - 1);
+            if (index >= Segments) return GetPoint3dAt(Closed ? 0 : _vertices.Count - 1);
             if (GetSegmentType(index) != SegmentType.Arc)
             {
                 LineSegment3d line = GetLineSegmentAt(index);
@@ -293,21 +375,83 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return index < Segments ? distance + SegmentLength(index) * (value - index) : distance;
         }
 
-        /// <summary>The parameter of the nearest point on the polyline, within a small tolerance of the point.</summary>
+        public override double GetParameterAtDistance(double dist)
+        {
+            for (int i = 0; i < Segments; i++)
+            {
+                if (dist <= SegmentLength(i)) return i + dist / SegmentLength(i);
+                dist -= SegmentLength(i);
+            }
+            return Segments;
+        }
+
+        public override Vector3d GetFirstDerivative(double value)
+        {
+            int index = Math.Min((int)Math.Floor(value), Segments - 1);
+            if (GetSegmentType(index) != SegmentType.Arc) return GetLineSegmentAt(index).EndPoint - GetLineSegmentAt(index).StartPoint;
+            ArcOf(index, out _, out double radius, out double start, out double sweep);
+            double angle = start + sweep * (value - index);
+            return new Vector3d(-Math.Sin(angle), Math.Cos(angle), 0) * (radius * sweep);
+        }
+
+        /// <summary>The parameter of the nearest point on the polyline, which must lie within a small tolerance of the point.</summary>
         public override double GetParameterAtPoint(Point3d point)
         {
             double best = double.MaxValue, bestParam = 0;
             for (int i = 0; i < Segments; i++)
             {
-                const int steps = 1000;
-                for (int s = 0; s <= steps; s++)
+                double fraction;
+                if (GetSegmentType(i) == SegmentType.Arc)
                 {
-                    double d = PointOnSegment(i, (double)s / steps).DistanceTo(point);
-                    if (d < best) { best = d; bestParam = i + (double)s / steps; }
+                    ArcOf(i, out Point3d center, out _, out double start, out double sweep);
+                    double turn = sweep > 0 ? Arc.AngleFrom(start, center, point) - start : Arc.AngleFrom(start - 2 * Math.PI, center, point) - start;
+                    fraction = turn / sweep;
+                    if (fraction > 1) fraction = PointOnSegment(i, 0).DistanceTo(point) < PointOnSegment(i, 1).DistanceTo(point) ? 0 : 1;
                 }
+                else
+                {
+                    LineSegment3d line = GetLineSegmentAt(i);
+                    Vector3d along = line.EndPoint - line.StartPoint;
+                    fraction = along.Length == 0 ? 0 : Math.Max(0, Math.Min(1, (point - line.StartPoint).DotProduct(along) / along.DotProduct(along)));
+                }
+                double distance = PointOnSegment(i, fraction).DistanceTo(point);
+                if (distance < best) { best = distance; bestParam = i + fraction; }
             }
-            if (best > 1e-3 && _vertices.Count > 1) throw new Runtime.Exception("eInvalidInput: the point is not on the polyline.");
+            if (best > 1e-6 && _vertices.Count > 1) throw new Runtime.Exception("eInvalidInput: the point is not on the polyline.");
             return bestParam;
+        }
+
+        internal override IEnumerable<Point3d> Points()
+        {
+            var points = new List<Point3d>();
+            for (int i = 0; i < Segments; i++)
+            {
+                if (GetSegmentType(i) != SegmentType.Arc) { points.Add(GetPoint3dAt(i)); continue; }
+                ArcOf(i, out Point3d center, out double radius, out double start, out double sweep);
+                points.AddRange(Geo.Fine(center, radius, start, sweep).Take(Geo.Steps(sweep)));
+            }
+            points.Add(PointOnSegment(Segments, 0));
+            return points;
+        }
+
+        /// <summary>Closed: the outline grown, or shrunk, by the distance (to the right of its direction when positive), arcs as fine polylines.</summary>
+        internal override Curve Offset(double distance)
+        {
+            if (!Closed) throw new NotSupportedException("Offsets of open polylines are not in the stand-in.");
+            return Geo.ToPolyline(Geo.Offset(this, distance));
+        }
+
+        public override void ReverseCurve()
+        {
+            var reversed = new List<Vertex>();
+            int n = _vertices.Count, segments = Segments;
+            for (int i = n - 1; i >= 0; i--)
+            {
+                // The segment that now leaves vertex i is the one that arrived at it.
+                int arriving = (i - 1 + n) % n;
+                reversed.Add(new Vertex { Point = _vertices[i].Point, Bulge = arriving < segments ? -_vertices[arriving].Bulge : 0 });
+            }
+            _vertices = reversed;
         }
 
         /// <summary>The enclosed area, arcs included, as if closed.</summary>
@@ -450,12 +594,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             _position = position;
             BlockTableRecord = blockTableRecord;
+            AttributeCollection = new AttributeCollection(this);
         }
 
         public ObjectId BlockTableRecord { get; }
         public ObjectId DynamicBlockTableRecord => BlockTableRecord;
         public Scale3d ScaleFactors { get; set; } = new Scale3d(1);
-        public AttributeCollection AttributeCollection { get; } = new AttributeCollection();
+        public AttributeCollection AttributeCollection { get; }
         public string Name => ((BlockTableRecord)BlockTableRecord.GetObject(OpenMode.ForRead)).Name;
 
         public Point3d Position
@@ -574,50 +719,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (_clip != null) copy._clip = Copy(_clip);
             return copy;
         }
-    }
-
-    public class Region : Entity
-    {
-        public static DBObjectCollection CreateFromCurves(DBObjectCollection curveSegments) => throw new NotSupportedException("Regions are not in the stand-in yet.");
-        public void BooleanOperation(BooleanOperationType operation, Region otherRegion) => throw new NotSupportedException("Regions are not in the stand-in yet.");
-        public double Area => throw new NotSupportedException("Regions are not in the stand-in yet.");
-        internal override Extents3d? Extents => throw new NotSupportedException("Regions are not in the stand-in yet.");
-        internal override void Transform(Matrix3d m) => throw new NotSupportedException("Regions are not in the stand-in yet.");
-    }
-}
-
-namespace Autodesk.AutoCAD.Geometry
-{
-    public class Curve3d
-    {
-        public PointOnCurve3d[] GetClosestPointTo(Curve3d curve) => throw new NotSupportedException("Curve3d is not in the stand-in yet.");
-        public bool IsOn(Point3d point, Tolerance tolerance) => throw new NotSupportedException("Curve3d is not in the stand-in yet.");
-    }
-
-    public class PointOnCurve3d
-    {
-        public Point3d Point => throw new NotSupportedException("Curve3d is not in the stand-in yet.");
-        public Curve3d Curve => throw new NotSupportedException("Curve3d is not in the stand-in yet.");
-    }
-
-    public class CurveCurveIntersector3d
-    {
-        public CurveCurveIntersector3d(Curve3d curve1, Curve3d curve2, Vector3d planeNormal) =>
-            throw new NotSupportedException("CurveCurveIntersector3d is not in the stand-in yet.");
-
-        public int NumberOfIntersectionPoints => 0;
-    }
-}
-
-namespace Autodesk.AutoCAD.BoundaryRepresentation
-{
-    using Autodesk.AutoCAD.DatabaseServices;
-
-    public enum PointContainment { Inside, OnBoundary, Outside }
-
-    public class Brep
-    {
-        public Brep(Entity entity) => throw new NotSupportedException("Brep is not in the stand-in yet.");
-        public void GetPointContainment(Point3d point, out PointContainment containment) => throw new NotSupportedException("Brep is not in the stand-in yet.");
     }
 }
