@@ -75,7 +75,7 @@ namespace BlocksPatternCore.Attributes
             try
             {
                 using var client = new Ping();
-                var reply = client.Send("8.8.8.8", 3000);
+                var reply = client.Send(Environment.GetEnvironmentVariable("BLOCKSPATTERN_PING_HOST") ?? "8.8.8.8", 3000);
                 return reply.Status == IPStatus.Success;
             }
             catch

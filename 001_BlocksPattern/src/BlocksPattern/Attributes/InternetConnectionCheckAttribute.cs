@@ -36,7 +36,7 @@ namespace BlocksPattern.Attributes
             {
                 using (var ping = new Ping())
                 {
-                    var reply = ping.Send("8.8.8.8", 3000);
+                    var reply = ping.Send(Environment.GetEnvironmentVariable("BLOCKSPATTERN_PING_HOST") ?? "8.8.8.8", 3000);
                     return reply.Status == IPStatus.Success;
                 }
             }
