@@ -27,9 +27,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public static ObjectId Null => default;
         public bool IsNull => _object == null;
-        public bool IsErased => _object != null && _object.IsErased;
         public Handle Handle => _object?.Handle ?? default;
-        public Database Database => _object?.Database;
         public RXClass ObjectClass => _object == null ? null : RXObject.GetClass(_object.GetType());
 
         public DBObject GetObject(OpenMode mode)
@@ -114,7 +112,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Add(linetypeTable);
             BlockTableId = blockTable.ObjectId;
             LayerTableId = layerTable.ObjectId;
-            LinetypeTableId = linetypeTable.ObjectId;
             ObjectId continuous = linetypeTable.Add(new LinetypeTableRecord { Name = "Continuous" });
             layerTable.Add(new LayerTableRecord { Name = "0", LinetypeObjectId = continuous });
             CurrentSpaceId = blockTable.Add(new BlockTableRecord { Name = BlockTableRecord.ModelSpace });
@@ -122,7 +119,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId BlockTableId { get; }
         public ObjectId LayerTableId { get; }
-        public ObjectId LinetypeTableId { get; }
         public ObjectId CurrentSpaceId { get; }
         public TransactionManager TransactionManager { get; }
 

@@ -151,8 +151,6 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public void WriteMessage(string message) => Console.Write(message);
 
-        public void WriteMessage(string message, params object[] parameter) => Console.Write(message, parameter);
-
         public void Regen() { }
 
         /// <summary>One line; an empty line is an empty answer; end of input is Cancel.</summary>

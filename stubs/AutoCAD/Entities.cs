@@ -309,7 +309,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Point2d GetPoint2dAt(int index) => _vertices[index].Point;
         public Point3d GetPoint3dAt(int index) => new Point3d(_vertices[index].Point.X, _vertices[index].Point.Y, Elevation);
-        public double GetBulgeAt(int index) => _vertices[index].Bulge;
         public void SetBulgeAt(int index, double bulge) => _vertices[index].Bulge = bulge;
 
         public SegmentType GetSegmentType(int index)
@@ -547,13 +546,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private List<Entity> _loops = new List<Entity>();
 
         public string PatternName { get; private set; } = "";
-        public HatchPatternType PatternType { get; private set; }
         public bool Associative { get; set; }
-        public int NumberOfLoops => _loops.Count;
 
         public void SetHatchPattern(HatchPatternType patternType, string patternName)
         {
-            PatternType = patternType; PatternName = patternName;
+            PatternName = patternName;
         }
 
         /// <summary>Takes the loop's geometry from the boundary entities, which may be erased afterwards.</summary>

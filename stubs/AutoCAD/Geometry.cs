@@ -9,7 +9,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Tolerance(double equalVector, double equalPoint) { EqualVector = equalVector; EqualPoint = equalPoint; }
         public double EqualVector { get; }
         public double EqualPoint { get; }
-        public static Tolerance Global => new Tolerance(1e-12, 1e-10);
     }
 
     public struct Point2d
@@ -18,8 +17,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
         public double DistanceTo(Point2d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
-        public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static Point2d operator +(Point2d a, Vector2d v) => new Point2d(a.X + v.X, a.Y + v.Y);
         public override string ToString() => $"({X},{Y})";
     }
 
@@ -40,7 +37,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public double DistanceTo(Point3d p) => (this - p).Length;
         public Point3d TransformBy(Matrix3d m) => m * this;
-        public bool IsEqualTo(Point3d p) => IsEqualTo(p, Tolerance.Global);
         public bool IsEqualTo(Point3d p, Tolerance tol) => DistanceTo(p) <= tol.EqualPoint;
         public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
 
@@ -75,7 +71,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector3d GetNormal() => this / Length;
         public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
-        public Vector3d TransformBy(Matrix3d m) => m * this;
 
         public double GetAngleTo(Vector3d v) => Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / (Length * v.Length))));
 
