@@ -105,6 +105,13 @@ namespace BlocksPattern.Tests
             Near(110 * 10, Line(0, 0, 100, 0).CreateRegion(10, 5).Area);
             Near(100 * 10, Line(0, 0, 100, 0).CreateRegion(Line(0, 10, 100, 10)).Area);
             Near(100 * 10, Line(0, 0, 100, 0).CreateRegion(Line(100, 10, 0, 10)).Area);
+            var quarter = new Arc(Point3d.Origin, 10, 0, Math.PI / 2);
+            Near(11 * Math.PI, quarter.CreateRegion(2).Area, 1e-2);
+            Near(22 * Math.PI, quarter.CreateRegion(2, 2.5 * Math.PI).Area, 1e-2);
+            var corner = new Polyline();
+            foreach (var (x, y) in new[] { (0, 0), (10, 0), (10, 10) }) corner.AddVertexAt(corner.NumberOfVertices, new Point2d(x, y), 0, 0, 0);
+            Near(21, corner.CreateRegion(1).Area);
+            Near(19, corner.CreateRegion(-1).Area);
         }
 
         [Fact]

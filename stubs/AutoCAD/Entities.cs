@@ -195,8 +195,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override double GetDistanceAtParameter(double value) => (value - StartParam) * Radius;
         public override double GetParameterAtDistance(double dist) => StartParam + dist / Radius;
         public override Vector3d GetFirstDerivative(double value) => new Vector3d(-Math.Sin(value), Math.Cos(value), 0) * Radius;
-        internal override IEnumerable<Point3d> Points() => Geo.Fine(Center, Radius, StartParam, EndParam - StartParam);
+        internal override IEnumerable<Point3d> Points() => _reversed ? Geo.Fine(Center, Radius, EndParam, StartParam - EndParam) : Geo.Fine(Center, Radius, StartParam, EndParam - StartParam);
         internal override Curve Offset(double distance) => new Arc(Center, OffsetRadius(Radius, distance), StartAngle, EndAngle);
+
+        /// <summary>Reversed, as AutoCAD turns the normal over: the same arc run clockwise, from the end angle to the start angle.</summary>
+        private bool _reversed;
+        public override Point3d StartPoint => GetPointAtParameter(_reversed ? EndParam : StartParam);
+        public override Point3d EndPoint => GetPointAtParameter(_reversed ? StartParam : EndParam);
+        public override void ReverseCurve() => _reversed = !_reversed;
 
         public override void Extend(double newParameter)
         {
@@ -433,12 +439,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return points;
         }
 
-        /// <summary>Closed: the outline grown, or shrunk, by the distance (to the right of its direction when positive), arcs as fine polylines.</summary>
-        internal override Curve Offset(double distance)
-        {
-            if (!Closed) throw new NotSupportedException("Offsets of open polylines are not in the stand-in.");
-            return Geo.ToPolyline(Geo.Offset(this, distance));
-        }
+        /// <summary>Closed: the outline grown, or shrunk, by the distance; open: the line moved by it (to the right of its direction when positive); corners mitred, arcs as fine polylines.</summary>
+        internal override Curve Offset(double distance) => Geo.ToPolyline(Closed ? Geo.Offset(this, distance) : Geo.OffsetLine(this, distance));
 
         public override void ReverseCurve()
         {

@@ -50,17 +50,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             Polygon shape = Polygon(polyline.Points());
             bool counterClockwise = Orientation.IsCCW(shape.ExteriorRing.Coordinates);
-            var parameters = new BufferParameters { JoinStyle = JoinStyle.Mitre, MitreLimit = 100, QuadrantSegments = 180 };
-            return shape.Buffer(counterClockwise ? distance : -distance, parameters);
+            return shape.Buffer(counterClockwise ? distance : -distance, Mitred);
         }
+
+        /// <summary>The open polyline moved by the distance to its right when positive, in its own direction.</summary>
+        internal static NtsGeometry OffsetLine(Polyline polyline, double distance) => new OffsetCurve(Line(polyline), -distance, Mitred).GetCurve();
+
+        private static BufferParameters Mitred => new BufferParameters { JoinStyle = JoinStyle.Mitre, MitreLimit = 100, QuadrantSegments = 180 };
 
         internal static Polyline ToPolyline(NtsGeometry shape)
         {
-            Polygon polygon = (Polygon)Enumerable.Range(0, shape.NumGeometries).Select(shape.GetGeometryN).OrderByDescending(g => g.Area).FirstOrDefault();
-            if (polygon == null || polygon.IsEmpty) throw new Runtime.Exception("eInvalidInput: the offset leaves no curve.");
-            var result = new Polyline { Closed = true };
-            Coordinate[] ring = polygon.ExteriorRing.Coordinates;
-            for (int i = 0; i < ring.Length - 1; i++) result.AddVertexAt(i, new Point2d(ring[i].X, ring[i].Y), 0, 0, 0);
+            NtsGeometry part = Enumerable.Range(0, shape.NumGeometries).Select(shape.GetGeometryN).OrderByDescending(g => g.Area).ThenByDescending(g => g.Length).FirstOrDefault();
+            if (part == null || part.IsEmpty) throw new Runtime.Exception("eInvalidInput: the offset leaves no curve.");
+            var result = new Polyline { Closed = part is Polygon };
+            Coordinate[] points = part is Polygon polygon ? polygon.ExteriorRing.Coordinates : part.Coordinates;
+            for (int i = 0; i < points.Length - (result.Closed ? 1 : 0); i++) result.AddVertexAt(i, new Point2d(points[i].X, points[i].Y), 0, 0, 0);
             return result;
         }
     }
