@@ -96,6 +96,8 @@ namespace BlocksPattern.Tests
 
             var rounded = (Polyline)SampleDrawing.LayOut(Host.NewDrawing().Database)[1];
             Near(rounded.Area, rounded.CreateRegion().Area, 1e-2);
+            rounded.ReverseCurve(); // its arc now runs clockwise
+            Near(rounded.Area, rounded.CreateRegion().Area, 1e-2);
             Near(100 * 100, outer.Intersect(across).Area);
             Near(100 * 100, outer.CreateRegion().Intersect(across.CreateRegion()).Area);
             Near(1000 * 1000 + 300 * 300 - 100 * 100, outer.CreateRegion().UniteRegions(across.CreateRegion()).Area);
@@ -149,6 +151,7 @@ namespace BlocksPattern.Tests
             Assert.True(Line(0, 0, 10, 0.001).IsAlongXAxis(0.01));
             Assert.False(Line(0, 0, 10, 0.001).IsAlongYAxis(0.01));
             Assert.True(Line(0, 0, 0, 10).IsAlongYAxis(0.01));
+            Assert.True(Line(0, 0, 0, 10).IsAlongYAxis() && Line(0, 0, 10, 0).IsAlongXAxis());
 
             var longer = (Line)Line(0, 0, 10, 0).CreateExtended(5);
             Near(new Point3d(-5, 0, 0), longer.StartPoint);

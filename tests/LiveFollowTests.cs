@@ -51,7 +51,7 @@ namespace BlocksPattern.Tests
         [Fact]
         public void TheMonitorReportsOnlyAChangedPositionOrRotationOfABlockReference()
         {
-            var (db, _, source, _, _) = PartOnSlab();
+            var (db, _, source, target, _) = PartOnSlab();
             var monitor = new BlockPositionMonitor();
             var reports = new List<BlockPositionChangedEventArgs>();
             monitor.BlockPositionChanged += (s, e) => reports.Add(e);
@@ -60,6 +60,8 @@ namespace BlocksPattern.Tests
             source.Position = new Point3d(80, 25, 0);
             source.TransformBy(Matrix3d.Identity);
             source.Rotation = 0.5;
+            target.Position = new Point3d(210, 20, 0);
+            source.TransformBy(Matrix3d.Identity); // still where it was: the target's move is no move of the source
             var line = (Line)((BlockTableRecord)db.CurrentSpaceId.GetObject(OpenMode.ForRead)).Cast<ObjectId>().Select(id => id.GetObject(OpenMode.ForRead)).OfType<Line>().Single();
             line.TransformBy(Matrix3d.Displacement(new Vector3d(5, 0, 0)));
             monitor.StopMonitoring();
@@ -67,11 +69,11 @@ namespace BlocksPattern.Tests
 
             Assert.Equal(new[]
                 {
-                    (Point3d.Origin, 0.0, new Point3d(80, 25, 0), 0.0),
-                    (new Point3d(80, 25, 0), 0.0, new Point3d(80, 25, 0), 0.5)
+                    (source, Point3d.Origin, 0.0, new Point3d(80, 25, 0), 0.0),
+                    (source, new Point3d(80, 25, 0), 0.0, new Point3d(80, 25, 0), 0.5),
+                    (target, Point3d.Origin, 0.0, new Point3d(210, 20, 0), 0.0)
                 },
-                reports.Select(r => (r.PreviousPosition, r.PreviousRotation, r.CurrentPosition, r.CurrentRotation)));
-            Assert.All(reports, r => Assert.Same(source, r.BlockReference));
+                reports.Select(r => (r.BlockReference, r.PreviousPosition, r.PreviousRotation, r.CurrentPosition, r.CurrentRotation)));
         }
 
         private static T Field<T>(Commands commands, string name) =>

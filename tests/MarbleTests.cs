@@ -11,14 +11,15 @@ namespace BlocksPattern.Tests
     /// <summary>DR's work, behind the licence check: the ids set as DR's selection sets them, then GetLiveLocation.</summary>
     public class MarbleTests
     {
-        /// <summary>A part made by CB from the sample outline, its reference (the source) on the slab, a second reference (the target) off it.</summary>
-        internal static (Database Db, RasterImage Slab, BlockReference Source, BlockReference Target, Commands Commands) PartOnSlab()
+        /// <summary>A part made by CB from the sample outline (or the outline given) and cut-out, its reference (the source) on the slab, a second reference (the target) off it.</summary>
+        internal static (Database Db, RasterImage Slab, BlockReference Source, BlockReference Target, Commands Commands) PartOnSlab(Entity outline = null)
         {
             Database db = Host.NewDrawing().Database;
             Entity[] sample = SampleDrawing.LayOut(db);
+            if (outline != null) ((BlockTableRecord)db.CurrentSpaceId.GetObject(OpenMode.ForWrite)).AppendEntity(outline);
             Commands commands = null;
             Host.Run(() => commands = new Commands());
-            Host.Run(commands.CreateBlock, "P1", $"{sample[1].Handle} {sample[2].Handle}");
+            Host.Run(commands.CreateBlock, "P1", $"{(outline ?? sample[1]).Handle} {sample[2].Handle}");
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 var modelSpace = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
@@ -78,6 +79,11 @@ namespace BlocksPattern.Tests
             var modelSpace = (BlockTableRecord)db.CurrentSpaceId.GetObject(OpenMode.ForRead);
             Assert.Equal(new[] { slab }, modelSpace.Cast<ObjectId>().Select(id => id.GetObject(OpenMode.ForRead)).OfType<RasterImage>());
             Assert.Equal((0.0, 0.0), (source.Rotation, target.Rotation));
+
+            // An elliptic outline of the same extents: the slab is clipped to it, not to its cut-out.
+            (_, slab, source, target, _) = PartOnSlab(new Ellipse(new Point3d(45, 35, 0), Vector3d.ZAxis, new Vector3d(25, 0, 0), 0.6, 0, 2 * Math.PI));
+            Host.Run(Commands.GetLiveLocation);
+            AssertSlabUnder(source.Position, 0, slab, Assert.Single(Record(target).Images));
         }
 
         [Fact]
@@ -97,8 +103,10 @@ namespace BlocksPattern.Tests
 
             RasterImage before = Record(target).Images.Single();
             source.Position = new Point3d(500, 500, 0);
+            target.Rotation = 0.3;
             var shown = Host.Run(Commands.GetLiveLocation);
             Assert.Equal(new[] { "Warning" }, shown.Captions);
+            Assert.Equal(0.3, target.Rotation);
             Assert.Same(before, Record(target).Images.Single());
             Assert.False(before.IsErased);
         }

@@ -275,6 +275,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Point3d Origin { get; set; }
 
+        /// <summary>Model space and the paper spaces are the records of layouts.</summary>
+        public bool IsLayout => Name == ModelSpace || Name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase);
+
         /// <summary>Not a database object here: the record's own order of its entities.</summary>
         public ObjectId DrawOrderTableId => new ObjectId(_drawOrder);
 
@@ -321,10 +324,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _record.Entities.RemoveAll(moved.Contains);
             _record.Entities.InsertRange(0, moved);
         }
-    }
-
-    public class Layout : DBObject
-    {
     }
 
     public class AttributeCollection : IEnumerable

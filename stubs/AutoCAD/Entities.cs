@@ -328,8 +328,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public CircularArc2d GetArcSegment2dAt(int index)
         {
-            ArcOf(index, out Point3d center, out double radius, out _, out _);
-            return new CircularArc2d(new Point2d(center.X, center.Y), radius, GetPoint2dAt(index), GetPoint2dAt((index + 1) % _vertices.Count));
+            ArcOf(index, out Point3d center, out double radius, out _, out double sweep);
+            return new CircularArc2d(new Point2d(center.X, center.Y), radius, GetPoint2dAt(index), GetPoint2dAt((index + 1) % _vertices.Count), sweep < 0);
         }
 
         /// <summary>The arc of a bulged segment: its centre, radius, start angle and signed sweep (4 atan bulge).</summary>

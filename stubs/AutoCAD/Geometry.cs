@@ -241,15 +241,16 @@ namespace Autodesk.AutoCAD.Geometry
 
     public class CircularArc2d
     {
-        public CircularArc2d(Point2d center, double radius, Point2d start, Point2d end)
+        public CircularArc2d(Point2d center, double radius, Point2d start, Point2d end, bool isClockWise)
         {
-            Center = center; Radius = radius; StartPoint = start; EndPoint = end;
+            Center = center; Radius = radius; StartPoint = start; EndPoint = end; IsClockWise = isClockWise;
         }
 
         public Point2d Center { get; }
         public double Radius { get; }
         public Point2d StartPoint { get; }
         public Point2d EndPoint { get; }
+        public bool IsClockWise { get; }
     }
 
     public class CoordinateSystem3d

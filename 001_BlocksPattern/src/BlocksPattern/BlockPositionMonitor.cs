@@ -1,6 +1,7 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using System;
+using System.Collections.Generic;
 using Autodesk.AutoCAD.ApplicationServices;
 
 namespace BlocksPattern
@@ -13,9 +14,9 @@ namespace BlocksPattern
     // 存储监视状态
     private bool isMonitoring = false;
 
-    // 缓存
-    private Point3d lastPosition;
-    private double lastRotation;
+    // 缓存（每个块参照一份）
+    private readonly Dictionary<ObjectId, (Point3d Position, double Rotation)> lastStates = new Dictionary<ObjectId, (Point3d Position, double Rotation)>();
+    private Database monitoredDb;
 
 
 
@@ -24,9 +25,9 @@ namespace BlocksPattern
     {
       if (!isMonitoring)
       {
-        lastPosition = new Point3d();
-        var db = Application.DocumentManager.MdiActiveDocument.Database;
-        db.ObjectModified += Database_ObjectModified;
+        lastStates.Clear();
+        monitoredDb = Application.DocumentManager.MdiActiveDocument.Database;
+        monitoredDb.ObjectModified += Database_ObjectModified;
         isMonitoring = true;
       }
     }
@@ -36,8 +37,7 @@ namespace BlocksPattern
     {
       if (isMonitoring)
       {
-        var db = Application.DocumentManager.MdiActiveDocument.Database;
-        db.ObjectModified -= Database_ObjectModified;
+        monitoredDb.ObjectModified -= Database_ObjectModified;
         isMonitoring = false;
       }
     }
@@ -48,15 +48,15 @@ namespace BlocksPattern
       // 检查修改的对象是否是BlockReference
       if (e.DBObject is BlockReference blockRef)
       {
-        if (blockRef.Position != lastPosition || blockRef.Rotation != lastRotation)
+        lastStates.TryGetValue(blockRef.ObjectId, out var last);
+        if (blockRef.Position != last.Position || blockRef.Rotation != last.Rotation)
         {
           // 触发事件
           BlockPositionChanged?.Invoke(this, new BlockPositionChangedEventArgs(
-              blockRef, lastPosition, lastRotation, blockRef.Position, blockRef.Rotation));
+              blockRef, last.Position, last.Rotation, blockRef.Position, blockRef.Rotation));
 
           // 更新缓存
-          lastPosition = blockRef.Position;
-          lastRotation = blockRef.Rotation;
+          lastStates[blockRef.ObjectId] = (blockRef.Position, blockRef.Rotation);
         }
       }
     }

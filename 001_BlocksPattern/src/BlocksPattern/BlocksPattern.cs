@@ -376,7 +376,10 @@ namespace BlocksPattern
                         target_BlockRef_ID = target_BlockReferences_Lst.FirstOrDefault(block => block.Name == source_BlockRef.Name).Id;
                         GetLiveLocation();
                     }
-                    catch { }
+                    catch (System.Exception ex)
+                    {
+                        ed.WriteMessage("\nError: " + ex.Message);
+                    }
                 }
                 ed.Regen();    // Regen the UI
             }
@@ -430,6 +433,7 @@ namespace BlocksPattern
                 List<RasterImage> rasterImages = GetImagesWithinBlockBounds(source_BlockRef);
                 if (rasterImages.Count == 0)
                 {
+                    target_BlockRef.Rotation = originalTargetRotation;
                     MessageBox.Show("The Source Block doesn't contain image around it, please make sure you select Source block correctly.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
@@ -473,7 +477,7 @@ namespace BlocksPattern
                             }
                             catch
                             {
-                               
+                                throw;
                             }
                         }
 
@@ -487,12 +491,17 @@ namespace BlocksPattern
 
                     }
                 }
-                catch
+                catch (System.Exception ex)
                 {
                     TransactionSingleton.Abort();
+                    ed.WriteMessage("\nError: " + ex.Message);
                 }
             }
-            catch { }
+            catch (System.Exception ex)
+            {
+                TransactionSingleton.Abort();
+                ed.WriteMessage("\nError: " + ex.Message);
+            }
         }
 
         private void DeleteOriginalElements(List<Entity> elementsToBeDeleted, Database db)
@@ -543,8 +552,9 @@ namespace BlocksPattern
                         }
                     }
                 }
-                catch
+                catch (System.Exception ex)
                 {
+                    ed.WriteMessage("\nError: " + ex.Message);
                 }
             }
         }
@@ -579,6 +589,7 @@ namespace BlocksPattern
         {
             DBObjectCollection originalElements = new DBObjectCollection();
             blockRef.Explode(originalElements);
+            foreach (DBObject dbObject in originalElements) dbObject.Dispose();
             RasterImage modifiedImage = new RasterImage();
 
             // Explode the block reference into its constituent entities
@@ -603,6 +614,7 @@ namespace BlocksPattern
                     modifiedImage = null;
                 }
 
+                entityWithLargestArea.Dispose();
                 return modifiedImage;
             }
             return null;
@@ -775,6 +787,10 @@ namespace BlocksPattern
             {
                 area = Math.Abs(circle.Area);
             }
+            else if (entity is Ellipse ellipse)
+            {
+                area = Math.Abs(ellipse.Area);
+            }
 
             return area;
         }
@@ -795,6 +811,8 @@ namespace BlocksPattern
                     largestAreaEntity = entity;
                 }
             }
+
+            foreach (Entity entity in entityCollection) if (entity != largestAreaEntity) entity.Dispose();
 
             return largestAreaEntity;
         }
@@ -933,6 +951,7 @@ namespace BlocksPattern
         private Point3d GetLowerRightCornerPoint_From_BlockRefrance(Transaction tr, BlockTableRecord newBlockDef)
         {
             Point3d point = new Point3d(0, 0, 0);
+            bool isPointSet = false;
 
             foreach (ObjectId id in newBlockDef)
             {
@@ -941,11 +960,12 @@ namespace BlocksPattern
                 {
                     Extents3d extents = ent.GeometricExtents;
 
-                    if (point.X == 0) point = new Point3d(extents.MaxPoint.X, point.Y, 0);
+                    if (!isPointSet) point = new Point3d(extents.MaxPoint.X, point.Y, 0);
                     else if (extents.MaxPoint.X > point.X) point = new Point3d(extents.MaxPoint.X, point.Y, 0);
 
-                    if (point.Y == 0) point = new Point3d(point.X, extents.MinPoint.Y, 0);
+                    if (!isPointSet) point = new Point3d(point.X, extents.MinPoint.Y, 0);
                     else if (extents.MinPoint.Y < point.Y) point = new Point3d(point.X, extents.MinPoint.Y, 0);
+                    isPointSet = true;
                 }
             }
             return point;
@@ -1187,7 +1207,7 @@ namespace BlocksPattern
             // Check each layout space (If needed)
             foreach (ObjectId idBTR in bt)
             {
-                if (idBTR.ObjectClass.IsDerivedFrom(Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Autodesk.AutoCAD.DatabaseServices.Layout))))
+                if (idBTR != ms.ObjectId && ((BlockTableRecord)TransactionSingleton.CurrentTransaction.GetObject(idBTR, OpenMode.ForRead)).IsLayout)
                 {
                     BlockTableRecord layoutBTR = TransactionSingleton.CurrentTransaction.GetObject(idBTR, OpenMode.ForRead) as BlockTableRecord;
 

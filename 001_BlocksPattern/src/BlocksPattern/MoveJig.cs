@@ -9,6 +9,7 @@ namespace BlocksPattern
   public class MoveJig : EntityJig
   {
     private Point3d _position;
+    private readonly Point3d _basePoint;
     private BlockReference _blockRef;
     private Editor _editor;
 
@@ -19,13 +20,14 @@ namespace BlocksPattern
     {
       _blockRef = blockRef;
       _position = blockRef.Position;
+      _basePoint = blockRef.Position;
       _editor = Application.DocumentManager.MdiActiveDocument.Editor;
     }
 
     protected override SamplerStatus Sampler(JigPrompts prompts)
     {
       var jigOpts = new JigPromptPointOptions("\nMove to new position: ");
-      jigOpts.BasePoint = _position;
+      jigOpts.BasePoint = _basePoint;
       jigOpts.UseBasePoint = true;
       jigOpts.Cursor = CursorType.RubberBand;
       JigPromptPointOptions opts = jigOpts;

@@ -29,7 +29,7 @@ namespace BlocksPattern.ExtensionMethods
 
         public static List<BlockReference> GetBlockReferences(this Database db, string blockName)
         {
-            return db.GetBlockReferences(new Regex($"^{blockName}$"));
+            return db.GetBlockReferences(new Regex($"^{Regex.Escape(blockName)}$"));
         }
 
         public static List<BlockReference> GetBlockReferences(this Database db, Regex nameRegex)
@@ -64,7 +64,7 @@ namespace BlocksPattern.ExtensionMethods
         public static List<BlockReference> GetBlockReferences(this Database db, string blockName,
                                                               string attributeTag, string attributeValue)
         {
-            return db.GetBlockReferences(blockName, attributeTag, new Regex($"^{attributeValue}$"));
+            return db.GetBlockReferences(blockName, attributeTag, new Regex($"^{Regex.Escape(attributeValue)}$"));
         }
 
         public static List<BlockReference> GetBlockReferences(this Database db, string blockName, string attributeTag,
@@ -101,7 +101,7 @@ namespace BlocksPattern.ExtensionMethods
                 var block = transaction.GetObject(database.BlockTableId, OpenMode.ForRead) as BlockTable;
                 var blockTablerecord = transaction.GetObject(block[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
                 foreach (ObjectId objectId in blockTablerecord)
-                    entities.Add(transaction.GetObject(objectId, OpenMode.ForWrite) as Entity);
+                    entities.Add(transaction.GetObject(objectId, OpenMode.ForRead) as Entity);
             }
             return entities;
         }
@@ -177,17 +177,20 @@ namespace BlocksPattern.ExtensionMethods
 
         internal static bool IsInside(this Polyline polyline, Polyline hostPolyline)
         {
-            Region polylineRegion = polyline.CreateRegion();
-            Region hostPolylineRegion = hostPolyline.CreateRegion();
-
-            if (!polyline.GetPlane().IsCoplanarTo(hostPolyline.GetPlane(), new Tolerance(0.001, 0.001)))
+            using (Region polylineRegion = polyline.CreateRegion())
+            using (Region hostPolylineRegion = hostPolyline.CreateRegion())
             {
-                return false;
+                if (polylineRegion == null || hostPolylineRegion == null) return false;
+
+                if (!polyline.GetPlane().IsCoplanarTo(hostPolyline.GetPlane(), new Tolerance(0.001, 0.001)))
+                {
+                    return false;
+                }
+
+                polylineRegion.BooleanOperation(BooleanOperationType.BoolIntersect, hostPolylineRegion);
+
+                return polylineRegion.Area.ConvertToOutputUnits(UnitType.Area).RoundToPt05() == polyline.Area.ConvertToOutputUnits(UnitType.Area).RoundToPt05();
             }
-
-            polylineRegion.BooleanOperation(BooleanOperationType.BoolIntersect, hostPolylineRegion);
-
-            return polylineRegion.Area.ConvertToOutputUnits(UnitType.Area).RoundToPt05() == polyline.Area.ConvertToOutputUnits(UnitType.Area).RoundToPt05();
         }
 
         public static bool IsRoomWithinAnnex(Polyline annex, Polyline room)
@@ -241,7 +244,7 @@ namespace BlocksPattern.ExtensionMethods
                         var endPoint = new Point3d(arc.EndPoint.X, arc.EndPoint.Y, 0.0);
                         var StartAngle = Vector3d.XAxis.GetAngleTo(startPoint - center, Vector3d.ZAxis);
                         var EndAngle = Vector3d.XAxis.GetAngleTo(endPoint - center, Vector3d.ZAxis);
-                        polyCurves.Add(new Arc(center, arc.Radius, StartAngle, EndAngle));
+                        polyCurves.Add(arc.IsClockWise ? new Arc(center, arc.Radius, EndAngle, StartAngle) : new Arc(center, arc.Radius, StartAngle, EndAngle));
                     }
                     else if (segType == SegmentType.Line)
                     {
@@ -276,6 +279,7 @@ namespace BlocksPattern.ExtensionMethods
         {
             Region firstRegion = first.CreateRegion();
             Region secondRegion = second.CreateRegion();
+            if (firstRegion == null || secondRegion == null) return null;
             firstRegion.BooleanOperation(BooleanOperationType.BoolIntersect, secondRegion);
             return firstRegion;
         }
@@ -422,9 +426,11 @@ namespace BlocksPattern.ExtensionMethods
 
         internal static bool IsInsideRegion(this Point3d point, Region region)
         {
-            Brep brep = new Brep(region);
-            brep.GetPointContainment(point, out Autodesk.AutoCAD.BoundaryRepresentation.PointContainment pointContainment);
-            return pointContainment == Autodesk.AutoCAD.BoundaryRepresentation.PointContainment.OnBoundary;
+            using (Brep brep = new Brep(region))
+            {
+                brep.GetPointContainment(point, out Autodesk.AutoCAD.BoundaryRepresentation.PointContainment pointContainment);
+                return pointContainment == Autodesk.AutoCAD.BoundaryRepresentation.PointContainment.OnBoundary;
+            }
         }
 
         internal static List<Point3d> SortCounterClockWise(this List<Point3d> lstPoints)
@@ -600,7 +606,8 @@ namespace BlocksPattern.ExtensionMethods
 
         internal static bool IsInsidePolyline(this Curve curve, Polyline polyline)
         {
-            return curve.IsInsideRegion(polyline.CreateRegion());
+            Region region = polyline.CreateRegion();
+            return region != null && curve.IsInsideRegion(region);
         }
 
         internal static bool IsInsideRegion(this Curve curve, Region region)
@@ -772,7 +779,7 @@ namespace BlocksPattern.ExtensionMethods
         {
             Vector3d delta = line.GetDirection();
             delta = delta.GetNormal();
-            if (Math.Abs(delta.DotProduct(Vector3d.XAxis)) < tolerance)
+            if (Math.Abs(delta.DotProduct(Vector3d.XAxis)) <= tolerance)
             {
                 return true;
             }
@@ -783,7 +790,7 @@ namespace BlocksPattern.ExtensionMethods
         {
             Vector3d delta = line.GetDirection();
             delta = delta.GetNormal();
-            if (Math.Abs(delta.DotProduct(Vector3d.YAxis)) < tolerance)
+            if (Math.Abs(delta.DotProduct(Vector3d.YAxis)) <= tolerance)
             {
                 return true;
             }

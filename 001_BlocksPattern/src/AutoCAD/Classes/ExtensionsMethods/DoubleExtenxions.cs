@@ -50,13 +50,14 @@ namespace BlocksPattern
             double withBase = val * 100;
             double rmnd = withBase % 5;
 
-            return (withBase - rmnd + (rmnd >= 2.5 ? 5 : 0)) / 100;
+            return (withBase - rmnd + (Math.Abs(rmnd) >= 2.5 ? 5 * Math.Sign(rmnd) : 0)) / 100;
         }
 
         public static RasterImage GetClippedImage(this RasterImage image, BlockReference blockRef, Transaction tr)
         {
             DBObjectCollection collection = new DBObjectCollection();
             blockRef.Explode(collection);
+            foreach (DBObject dbObject in collection) dbObject.Dispose();
 
             RasterImage result = new RasterImage();
 
@@ -71,6 +72,7 @@ namespace BlocksPattern
                 else
                     result = null;
 
+                entity.Dispose();
                 return result;
             }
 
@@ -95,6 +97,8 @@ namespace BlocksPattern
                 }
             }
 
+            foreach (Entity entity in collection) if (entity != maxAreaEntity) entity.Dispose();
+
             return maxAreaEntity;
         }
 
@@ -112,6 +116,10 @@ namespace BlocksPattern
             else if (entity is Circle circle)
             {
                 area = Math.Abs(circle.Area);
+            }
+            else if (entity is Ellipse ellipse)
+            {
+                area = Math.Abs(ellipse.Area);
             }
 
             return area;

@@ -57,7 +57,7 @@ namespace BlocksPattern
                 }
             }
 
-            return maxWidth - minWidth;
+            return maxWidth < minWidth ? 0 : maxWidth - minWidth;
         }
 
         public static double GetHeight(this BlockTableRecord btr)
@@ -80,7 +80,7 @@ namespace BlocksPattern
                 }
             }
 
-            return maxHeight - minHeight;
+            return maxHeight < minHeight ? 0 : maxHeight - minHeight;
         }
 
         public static Point3d GetMidPoint(this BlockReference blockRef)
