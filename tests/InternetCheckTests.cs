@@ -19,6 +19,12 @@ namespace BlocksPattern.Tests
             public void NoConnection() => Invoked = true;
         }
 
+        private class Decorated
+        {
+            public int Calls { get; private set; }
+            public void NoConnection() => Calls++;
+        }
+
         /// <summary>Whether each copy of the check invoked its fallback, with the ping host set as given.</summary>
         private static (bool Plugin, bool Core) Check(string pingHost, bool required)
         {
@@ -38,6 +44,12 @@ namespace BlocksPattern.Tests
                 Assert.Equal((false, false), Check("127.0.0.1", required: true));
                 Assert.Equal((true, true), Check("no host", required: true));
                 Assert.Equal((false, false), Check("no host", required: false));
+
+                // The action named for a method of the decorated class runs on the decorated object.
+                var decorated = new Decorated();
+                new BlocksPattern.Attributes.InternetConnectionCheckAttribute(nameof(Decorated.NoConnection)).CheckInternetConnection(decorated);
+                new BlocksPatternCore.Attributes.InternetConnectionCheckAttribute(nameof(Decorated.NoConnection)).CheckInternetConnection(decorated);
+                Assert.Equal(2, decorated.Calls);
             }
             finally
             {

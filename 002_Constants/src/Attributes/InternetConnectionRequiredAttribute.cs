@@ -55,7 +55,10 @@ namespace BlocksPatternCore.Attributes
         /// any action if the internet connection is available or if the attribute specifies that an internet
         /// connection is not required.
         /// </remarks>
-        public void CheckInternetConnection()
+        /// <param name="target">
+        /// The decorated object, on which the method is looked up and invoked; the attribute itself when null.
+        /// </param>
+        public void CheckInternetConnection(object? target = null)
         {
             if (RequireInternetConnection)
             {
@@ -63,8 +66,8 @@ namespace BlocksPatternCore.Attributes
                 {
                     if (!string.IsNullOrEmpty(_actionMethodName))
                     {
-                        var method = this.GetType().GetMethod(_actionMethodName);
-                        method?.Invoke(this, null);
+                        var method = (target ?? this).GetType().GetMethod(_actionMethodName);
+                        method?.Invoke(target ?? this, null);
                     }
                 }
             }

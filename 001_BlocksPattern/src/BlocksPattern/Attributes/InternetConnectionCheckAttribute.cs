@@ -15,7 +15,7 @@ namespace BlocksPattern.Attributes
             _actionMethodName = actionMethodName;
         }
 
-        public void CheckInternetConnection()
+        public void CheckInternetConnection(object target = null)
         {
             if (RequireInternetConnection)
             {
@@ -23,8 +23,8 @@ namespace BlocksPattern.Attributes
                 {
                     if (!string.IsNullOrEmpty(_actionMethodName))
                     {
-                        MethodInfo action = GetType().GetMethod(_actionMethodName);
-                        action?.Invoke(this, null);
+                        MethodInfo action = (target ?? this).GetType().GetMethod(_actionMethodName);
+                        action?.Invoke(target ?? this, null);
                     }
                 }
             }
