@@ -190,10 +190,10 @@ namespace BlocksPattern
 
 
                 Point3d lowerRightCornerPoint;
-                lowerRightCornerPoint = GetLowerRightCornerPoint_From_BlockRefrance(TransactionSingleton.CurrentTransaction, newBlockDef);
+                lowerRightCornerPoint = GetLowerRightCornerPoint_From_BlockDefinition(TransactionSingleton.CurrentTransaction, newBlockDef);
 
                 Point3d midPoint;
-                midPoint = GetMidPoint_From_BlockRefrance(TransactionSingleton.CurrentTransaction, newBlockDef);
+                midPoint = GetMidPoint_From_BlockDefinition(TransactionSingleton.CurrentTransaction, newBlockDef);
 
                 newBlockDef.Origin = lowerRightCornerPoint;
 
@@ -350,21 +350,21 @@ namespace BlocksPattern
                 }
             }
 
-            bool isTheSame = true;
-            foreach (var item1 in source_BlockReferences_Lst)
+            bool areDistinct = true;
+            foreach (var sourceRef in source_BlockReferences_Lst)
             {
-                foreach (var item2 in target_BlockReferences_Lst)
+                foreach (var targetRef in target_BlockReferences_Lst)
                 {
-                    if (item1.Id == item2.Id)
+                    if (sourceRef.Id == targetRef.Id)
                     {
                         MessageBox.Show("Don't Choose the same blocks for the targets and sources.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        isTheSame = false; break;
+                        areDistinct = false; break;
                     }
                 }
-                if (isTheSame == false) break;
+                if (areDistinct == false) break;
             }
 
-            if (isTheSame)
+            if (areDistinct)
             {
                 foreach (var item in source_BlockReferences_Lst)
                 {
@@ -714,7 +714,7 @@ namespace BlocksPattern
                                                               newImage.Bounds.Value.MinPoint.Z);
 
                     // Use BlockRef_Midpoint_Point as the pasting point
-                    Point3d blockMid = GetMidPoint_From_BlockRefrance(tr, btr);
+                    Point3d blockMid = GetMidPoint_From_BlockDefinition(tr, btr);
 
                     Point3d pastingPoint = new Point3d(
                         blockMid.X - ((blockRef.Bounds.Value.MinPoint.X - newEntityBase_Point.X) + MyExtensions.GetWidth(blockRef) / 2),
@@ -907,17 +907,17 @@ namespace BlocksPattern
             }
         }
 
-        private static void SendToBack(Transaction transaction, BlockTableRecord ElementToFront, RasterImage ElementToBack)
+        private static void SendToBack(Transaction transaction, BlockTableRecord btr, RasterImage image)
         {
-            Autodesk.AutoCAD.DatabaseServices.Entity entity = (Entity)ElementToBack;
-            DrawOrderTable dro = (DrawOrderTable)transaction.GetObject(ElementToFront.DrawOrderTableId, OpenMode.ForWrite);
+            Autodesk.AutoCAD.DatabaseServices.Entity entity = (Entity)image;
+            DrawOrderTable dro = (DrawOrderTable)transaction.GetObject(btr.DrawOrderTableId, OpenMode.ForWrite);
             ObjectIdCollection ids = new ObjectIdCollection();
             ids.Add(entity.Id);
 
             dro.MoveToBottom(ids);
         }
 
-        private static Point3d GetMidPoint_From_BlockRefrance(Transaction tr, BlockTableRecord newBlockDef)
+        private static Point3d GetMidPoint_From_BlockDefinition(Transaction tr, BlockTableRecord newBlockDef)
         {
             Point3d minPoint = new Point3d(double.MaxValue, double.MaxValue, double.MaxValue);
             Point3d maxPoint = new Point3d(double.MinValue, double.MinValue, double.MinValue);
@@ -948,7 +948,7 @@ namespace BlocksPattern
               );
         }
 
-        private Point3d GetLowerRightCornerPoint_From_BlockRefrance(Transaction tr, BlockTableRecord newBlockDef)
+        private Point3d GetLowerRightCornerPoint_From_BlockDefinition(Transaction tr, BlockTableRecord newBlockDef)
         {
             Point3d point = new Point3d(0, 0, 0);
             bool isPointSet = false;
@@ -1379,10 +1379,10 @@ namespace BlocksPattern
                 try
                 {
                     string assemblyName = args.Name.Substring(0, index);
-                    string dir = string.Empty;
-                    dir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + assemblyName + ".dll";
-                    if (System.IO.File.Exists(dir))
-                        return System.Reflection.Assembly.LoadFrom(dir);
+                    string assemblyPath = string.Empty;
+                    assemblyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + assemblyName + ".dll";
+                    if (System.IO.File.Exists(assemblyPath))
+                        return System.Reflection.Assembly.LoadFrom(assemblyPath);
                 }
                 catch (System.Exception ex)
                 {

@@ -130,9 +130,9 @@ namespace BlocksPattern
         private static RasterImage SetRasterImageClipBoundary(RasterImage image, Polyline polyline, Transaction tr)
         {
 
-            ObjectId insertID = image.ObjectId;
+            ObjectId imageId = image.ObjectId;
 
-            RasterImage rImage = tr.GetObject(insertID, OpenMode.ForWrite) as RasterImage;
+            RasterImage rImage = tr.GetObject(imageId, OpenMode.ForWrite) as RasterImage;
 
             double elevation = polyline.Elevation;
 
@@ -178,9 +178,9 @@ namespace BlocksPattern
         //Sets clip boundary and returns the raster image
         private static RasterImage SetRasterImageClipBoundary(RasterImage image, Circle circle, Transaction tr)
         {
-            ObjectId insertID = image.ObjectId;
+            ObjectId imageId = image.ObjectId;
 
-            RasterImage rImage = tr.GetObject(insertID, OpenMode.ForWrite) as RasterImage;
+            RasterImage rImage = tr.GetObject(imageId, OpenMode.ForWrite) as RasterImage;
 
             Point3d center = circle.Center;
 

@@ -469,13 +469,13 @@ namespace BlocksPattern.ExtensionMethods
 
         public static Polyline CreatePolyline(this List<Point3d> lstPts)
         {
-            Polyline ploy = new Polyline(lstPts.Count);
+            Polyline polyline = new Polyline(lstPts.Count);
             for (int i = 0; i < lstPts.Count; i++)
             {
-                ploy.AddVertexAt(i, new Point2d(lstPts[i].X, lstPts[i].Y), 0, 0, 0);
+                polyline.AddVertexAt(i, new Point2d(lstPts[i].X, lstPts[i].Y), 0, 0, 0);
             }
 
-            return ploy;
+            return polyline;
         }
         internal static Region UniteRegions(this Region firstRegion, Region secondRegion)
         {
@@ -668,10 +668,10 @@ namespace BlocksPattern.ExtensionMethods
         public static Line GetNormalLineAtParameter(this Curve curve, double parameter,double linelength)
         {
             Point3d startPoint = curve.GetPointAtParameter(parameter);
-            Vector3d normal = curve.GetFirstDerivative(parameter);
-            normal=normal.GetNormal();
-            Vector3d normeal=normal.CrossProduct(Vector3d.ZAxis)*linelength;
-            return new Line(startPoint, startPoint + normeal);
+            Vector3d tangent = curve.GetFirstDerivative(parameter);
+            tangent=tangent.GetNormal();
+            Vector3d normal=tangent.CrossProduct(Vector3d.ZAxis)*linelength;
+            return new Line(startPoint, startPoint + normal);
         }
 
         private static double GetAngleBetweenCurves(this Curve curve1, Curve curve2)

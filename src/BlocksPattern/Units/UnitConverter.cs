@@ -62,9 +62,9 @@ namespace BlocksPattern.Units
 
         internal static double ConvertToProgramUnits(this double value, UnitType unitType)
         {
-            Enum internalUnits = GetEnumValue(unitType, OutputUnitFamily);
-            Enum finalUnits = GetEnumValue(unitType, InternalUnitFamily);
-            return UnitsNet.UnitConverter.Convert(value, internalUnits, finalUnits);
+            Enum outputUnits = GetEnumValue(unitType, OutputUnitFamily);
+            Enum internalUnits = GetEnumValue(unitType, InternalUnitFamily);
+            return UnitsNet.UnitConverter.Convert(value, outputUnits, internalUnits);
         }
     }
 }

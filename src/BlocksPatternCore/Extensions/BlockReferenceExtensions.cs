@@ -18,8 +18,8 @@ namespace BlocksPatternCore.Extensions
             var blockMaxPoint = blockRef.Bounds.Value.MaxPoint;
             var blockMinPoint = blockRef.Bounds.Value.MinPoint;
 
-            var blockWidth = blockMaxPoint.Y - blockMinPoint.Y;
-            return blockWidth;
+            var blockLength = blockMaxPoint.Y - blockMinPoint.Y;
+            return blockLength;
         }
     }
 }
