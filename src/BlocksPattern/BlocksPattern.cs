@@ -106,8 +106,6 @@ namespace BlocksPattern
                     ed.WriteMessage("\nPart number input canceled.");
                     return;
                 }
-                string enteredName = pr.StringResult;
-
                 string partNumber = pr.StringResult;
 
                 LayerTable layerTable = TransactionSingleton.CurrentTransaction.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
@@ -200,8 +198,7 @@ namespace BlocksPattern
                 CreatePartNumberTag(checkIfEntitySelected, partNumber, TransactionSingleton.CurrentTransaction, newBlockDef, midPoint);
 
                 double scale = 1.0;
-                Point3d insertPt = lowerRightCornerPoint;
-                BlockReference newBlockRef = new BlockReference(insertPt, blockId);
+                BlockReference newBlockRef = new BlockReference(lowerRightCornerPoint, blockId);
                 newBlockRef.ScaleFactors = new Scale3d(scale);
                 newBlockRef.Layer = "A-STONE PARTS";
 
@@ -244,7 +241,7 @@ namespace BlocksPattern
                                     hatch.SetDatabaseDefaults();
                                     hatch.SetHatchPattern(HatchPatternType.PreDefined, "SOLID");
                                     hatch.AppendLoop(HatchLoopTypes.Default, new ObjectIdCollection { clonedEntityId });
-                                    ObjectId hatchId = modelSpace.AppendEntity(hatch);
+                                    modelSpace.AppendEntity(hatch);
                                     TransactionSingleton.CurrentTransaction.AddNewlyCreatedDBObject(hatch, true);
 
                                     clonedEntity.Erase();
@@ -408,7 +405,7 @@ namespace BlocksPattern
                                             .GetObject(per.ObjectId, OpenMode.ForWrite);
 
             MoveJig jig = new MoveJig(blockRef);
-            PromptResult pr = ed.Drag(jig);
+            ed.Drag(jig);
         }
 
         public static void GetLiveLocation()
@@ -427,8 +424,6 @@ namespace BlocksPattern
                 double originalSourceRotation = source_BlockRef.Rotation;
              
                 target_BlockRef.Rotation = 0;
-                
-                Point3d sourceBlock_Position = source_BlockRef.Position;
 
                 List<RasterImage> rasterImages = GetImagesWithinBlockBounds(source_BlockRef);
                 if (rasterImages.Count == 0)
@@ -683,8 +678,7 @@ namespace BlocksPattern
                         Entity ent = tr.GetObject(entId, OpenMode.ForWrite) as Entity;
                         if (ent is RasterImage)
                         {
-                            RasterImage img = ent as RasterImage;
-                            images.Add(img);
+                            images.Add(ent as RasterImage);
                         }
                     }
                 }
@@ -731,7 +725,7 @@ namespace BlocksPattern
 
                     if (newImage != null)
                     {
-                        ObjectId newEntityId = btr.AppendEntity(newImage);
+                        btr.AppendEntity(newImage);
                         tr.AddNewlyCreatedDBObject(newImage, true);
 
                         // Make sure the image appears as the bottom-most entity in the drawing
@@ -847,13 +841,8 @@ namespace BlocksPattern
                     TextHeight = _TagHeight
                 };
 
-                ObjectId mTextId = newBlockDef.AppendEntity(mText);
+                newBlockDef.AppendEntity(mText);
                 tr.AddNewlyCreatedDBObject(mText, true);
-
-                // Define the adjustment factor
-                double margine = 0.09375 ; //3 / 32 
-                double RoundedOrnerMargine = margine * 0.3;
-                double notRoundedOrnerMargine = margine - RoundedOrnerMargine;
 
                 Point3d point1 = new Point3d(midPoint.X - 0.7, midPoint.Y - 1.2, 0);
                 Point3d point2 = new Point3d(midPoint.X - 0.7 + 0.1, midPoint.Y - 1.2, 0);
@@ -895,7 +884,7 @@ namespace BlocksPattern
                 hatch.SetDatabaseDefaults();
                 hatch.SetHatchPattern(HatchPatternType.PreDefined, "SOLID");
                 hatch.AppendLoop(HatchLoopTypes.Default, new ObjectIdCollection { plineId });
-                ObjectId hatchId = newBlockDef.AppendEntity(hatch);
+                newBlockDef.AppendEntity(hatch);
                 tr.AddNewlyCreatedDBObject(hatch, true);
 
                 // Get the polyline entity from the block and erase it
@@ -909,10 +898,9 @@ namespace BlocksPattern
 
         private static void SendToBack(Transaction transaction, BlockTableRecord btr, RasterImage image)
         {
-            Autodesk.AutoCAD.DatabaseServices.Entity entity = (Entity)image;
             DrawOrderTable dro = (DrawOrderTable)transaction.GetObject(btr.DrawOrderTableId, OpenMode.ForWrite);
             ObjectIdCollection ids = new ObjectIdCollection();
-            ids.Add(entity.Id);
+            ids.Add(image.Id);
 
             dro.MoveToBottom(ids);
         }
@@ -1148,7 +1136,6 @@ namespace BlocksPattern
         private static List<RasterImage> GetImagesWithinBlockBounds(BlockReference blockRef)
         {
             List<RasterImage> result = new List<RasterImage>();
-            Database db = blockRef.Database;
             BlockTableRecord btr = TransactionSingleton.CurrentTransaction.GetObject(blockRef.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
 
             Point3d blockRefMinExtents = blockRef.Bounds.Value.MinPoint;
@@ -1310,11 +1297,8 @@ namespace BlocksPattern
             RasterImage imageToUpgrade = tr.GetObject(id, OpenMode.ForWrite) as RasterImage;
 
             Point3d ellipseCenter = ellipse.Center;
-            double majorRadius = ellipse.MajorRadius;
-            double minorRadius = ellipse.MinorRadius;
             Vector3d majorAxis = ellipse.MajorAxis;
             Vector3d minorAxis = ellipse.MinorAxis;
-            Vector3d normal = majorAxis.CrossProduct(minorAxis).GetNormal();
 
             // Convert ellipse boundary path to RasterImage clip boundary
             Matrix3d mtx = imageToUpgrade.PixelToModelTransform;
@@ -1379,8 +1363,7 @@ namespace BlocksPattern
                 try
                 {
                     string assemblyName = args.Name.Substring(0, index);
-                    string assemblyPath = string.Empty;
-                    assemblyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + assemblyName + ".dll";
+                    string assemblyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + assemblyName + ".dll";
                     if (System.IO.File.Exists(assemblyPath))
                         return System.Reflection.Assembly.LoadFrom(assemblyPath);
                 }

@@ -104,18 +104,11 @@ namespace BlocksPattern
 
           mRotMat = Matrix3d.Rotation(mBlockRotation, Vector3d.ZAxis, mInsPt);
 
-          double insPtX = mInsPt.X;//3*埋
-          double startPtX = mStartPt.X;//1*块
-          double insPtY = mInsPt.Y;
-          double startPtY = mStartPt.Y;
-
-          Point3dCollection ptsIn3d = new Point3dCollection();
           mNewClipPts = new Point3dCollection();
-          Point2dCollection ptsCol = mClipPts;
           Point2d p2o;
           Point3d p3o;
 
-          foreach (Point2d p in ptsCol)
+          foreach (Point2d p in mClipPts)
           {
             p2o = new Point2d(p.X + mInsPt.X, p.Y + mInsPt.Y);
             p3o = new Point3d(p2o.X, p2o.Y, 0);

@@ -30,8 +30,7 @@ namespace BlocksPattern
       jigOpts.BasePoint = _basePoint;
       jigOpts.UseBasePoint = true;
       jigOpts.Cursor = CursorType.RubberBand;
-      JigPromptPointOptions opts = jigOpts;
-      PromptPointResult res = prompts.AcquirePoint(opts);
+      PromptPointResult res = prompts.AcquirePoint(jigOpts);
 
       // 用户取消操作
       if (res.Status == PromptStatus.Cancel)

@@ -288,8 +288,7 @@ namespace BlocksPattern.ExtensionMethods
         {
             DBObjectCollection objects = new DBObjectCollection();
             polyline.Explode(objects);
-            var curves = objects.OfType<Curve>().ToList();
-            return objects.OfType<Curve>().Cast<Curve>().ToList();
+            return objects.OfType<Curve>().ToList();
         }
 
         public static Polyline CreateOffset(this Polyline polyline, double offset)

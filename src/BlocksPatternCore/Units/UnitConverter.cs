@@ -27,7 +27,6 @@ namespace BlocksPatternCore.Units
                         default:
                             throw new ArgumentOutOfRangeException(nameof(unitFamily), unitFamily, null);
                     }
-                    break;
                 case UnitType.Area:
                     switch (unitFamily)
                     {
@@ -40,7 +39,6 @@ namespace BlocksPatternCore.Units
                         default:
                             throw new ArgumentOutOfRangeException(nameof(unitFamily), unitFamily, null);
                     }
-                    break;
                 case UnitType.Volume:
                     switch (unitFamily)
                     {
@@ -53,7 +51,6 @@ namespace BlocksPatternCore.Units
                         default:
                             throw new ArgumentOutOfRangeException(nameof(unitFamily), unitFamily, null);
                     }
-                    break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(unitType), unitType, null);
             }

@@ -26,32 +26,32 @@ namespace BlocksPatternCore.Units
 
         internal static double sqMeterTosqFeets(this double num)
         {
-            return (double)(num * 10.7639 );
+            return num * 10.7639;
         }
 
         internal static double sqMetersTosqMiliMeter(this double area)
         {
-            return (double)(area * 1000000);
+            return area * 1000000;
         }
 
         internal static double MeterToMiliMeters(this double num)
         {
-            return (double)(num * 1000);
+            return num * 1000;
         }
 
         internal static double MiliMetersToMeter(this double num)
         {
-            return (double)(num / 1000);
+            return num / 1000;
         }
 
         internal static double RadToDegree(this double num)
         {
-            return (double)((num * 180.0) / Math.PI);
+            return (num * 180.0) / Math.PI;
         }
 
         internal static double DegreeToRad(this double num)
         {
-            return (double)((num * Math.PI) / 180.0);
+            return (num * Math.PI) / 180.0;
         }
 
     }
