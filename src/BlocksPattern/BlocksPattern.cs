@@ -12,6 +12,7 @@ using Autodesk.AutoCAD.ApplicationServices.Core;
 using System;
 using System.Windows.Forms.Integration;
 using BlocksPattern.Attributes;
+using BlocksPattern.Constants;
 using BlocksPattern.Singleton;
 using AshFirebase.Models;
 using BlocksPattern.ExtensionMethods;
@@ -110,12 +111,12 @@ namespace BlocksPattern
 
                 LayerTable layerTable = TransactionSingleton.CurrentTransaction.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
 
-                if (!layerTable.Has("A-STONE PARTS"))
+                if (!layerTable.Has(LayerName.StoneParts))
                 {
                     layerTable.UpgradeOpen();
                     LayerTableRecord newLayerTableRecord = new LayerTableRecord();
-                    newLayerTableRecord.Name = "A-STONE PARTS";
-                    newLayerTableRecord.Color = Color.FromColorIndex(ColorMethod.ByAci, 41);
+                    newLayerTableRecord.Name = LayerName.StoneParts;
+                    newLayerTableRecord.Color = Color.FromColorIndex(ColorMethod.ByAci, ColorForBlocks.Stone);
 
                     layerTable.Add(newLayerTableRecord);
                     TransactionSingleton.CurrentTransaction.AddNewlyCreatedDBObject(newLayerTableRecord, true);
@@ -168,7 +169,7 @@ namespace BlocksPattern
                         if (entity != null)
                         {
                             Entity clonedEntity = entity.Clone() as Entity;
-                            clonedEntity.Layer = "A-STONE PARTS";
+                            clonedEntity.Layer = LayerName.StoneParts;
                             newBlockDef.AppendEntity(clonedEntity);
                             TransactionSingleton.CurrentTransaction.AddNewlyCreatedDBObject(clonedEntity, true);
 
@@ -200,7 +201,7 @@ namespace BlocksPattern
                 double scale = 1.0;
                 BlockReference newBlockRef = new BlockReference(lowerRightCornerPoint, blockId);
                 newBlockRef.ScaleFactors = new Scale3d(scale);
-                newBlockRef.Layer = "A-STONE PARTS";
+                newBlockRef.Layer = LayerName.StoneParts;
 
                 modelSpace.AppendEntity(newBlockRef);
                 TransactionSingleton.CurrentTransaction.AddNewlyCreatedDBObject(newBlockRef, true);
@@ -835,7 +836,7 @@ namespace BlocksPattern
 
                 MText mText = new MText
                 {
-                    Layer = "A-STONE PARTS",
+                    Layer = LayerName.StoneParts,
                     Contents = partNumber,
                     Location = midPoint,
                     TextHeight = _TagHeight
@@ -879,7 +880,7 @@ namespace BlocksPattern
 
                 Hatch hatch = new Hatch
                 {
-                    Layer = "A-STONE PARTS"
+                    Layer = LayerName.StoneParts
                 };
                 hatch.SetDatabaseDefaults();
                 hatch.SetHatchPattern(HatchPatternType.PreDefined, "SOLID");

@@ -6,6 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices.Filters;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using BlocksPattern.Constants;
 using BlocksPattern.Geometry;
 using Linq = System.Linq;
 using System;
@@ -336,7 +337,7 @@ namespace BlocksPattern.ExtensionMethods
         internal static string GetLineType(this Entity entity)
         {
             string linetypeName = entity.Linetype.ToLower();
-            if (linetypeName == ("ByLayer").ToLower())
+            if (linetypeName == LineType.ByLayer.ToLower())
             {
                 using (Transaction trans = entity.Database.TransactionManager.StartTransaction())
                 {
