@@ -736,17 +736,17 @@ namespace BlocksPattern.ExtensionMethods
                     continue;
                 }
 
-                Point3d curve1StartPoint = curve.StartPoint;
-                Point3d curve1EndPoint = curve.EndPoint;
+                Point3d curveStartPoint = curve.StartPoint;
+                Point3d curveEndPoint = curve.EndPoint;
 
-                if ((curve1StartPoint.IsEqualTo(curve1.StartPoint, new Tolerance(tolerence, tolerence))
-                    && curve1EndPoint.IsEqualTo(curve2.StartPoint, new Tolerance(tolerence, tolerence))) ||
-                    (curve1EndPoint.IsEqualTo(curve1.StartPoint, new Tolerance(tolerence, tolerence))
-                    && curve1StartPoint.IsEqualTo(curve2.EndPoint, new Tolerance(tolerence, tolerence))) ||
-                    (curve1StartPoint.IsEqualTo(curve1.EndPoint, new Tolerance(tolerence, tolerence)) &&
-                    curve1EndPoint.IsEqualTo(curve2.EndPoint, new Tolerance(tolerence, tolerence))) ||
-                    (curve1EndPoint.IsEqualTo(curve1.StartPoint, new Tolerance(tolerence, tolerence)) &&
-                    curve1StartPoint.IsEqualTo(curve2.StartPoint, new Tolerance(tolerence, tolerence))))
+                if ((curveStartPoint.IsEqualTo(curve1.StartPoint, new Tolerance(tolerence, tolerence))
+                    && curveEndPoint.IsEqualTo(curve2.StartPoint, new Tolerance(tolerence, tolerence))) ||
+                    (curveEndPoint.IsEqualTo(curve1.StartPoint, new Tolerance(tolerence, tolerence))
+                    && curveStartPoint.IsEqualTo(curve2.EndPoint, new Tolerance(tolerence, tolerence))) ||
+                    (curveStartPoint.IsEqualTo(curve1.EndPoint, new Tolerance(tolerence, tolerence)) &&
+                    curveEndPoint.IsEqualTo(curve2.EndPoint, new Tolerance(tolerence, tolerence))) ||
+                    (curveEndPoint.IsEqualTo(curve1.StartPoint, new Tolerance(tolerence, tolerence)) &&
+                    curveStartPoint.IsEqualTo(curve2.StartPoint, new Tolerance(tolerence, tolerence))))
                 {
                     return curve;
                 }
